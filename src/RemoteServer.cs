@@ -27,9 +27,12 @@ namespace RemoteServer {
         if (isNew) {
           List<string> arg3 = new List<string>(args);
           main<RemoteServer>(arg3);
+          GC.KeepAlive(mutex);
         }
       } //try
-      catch (Exception) {
+      catch (Exception e) {
+        Console.Error.WriteLine(e);
+        Environment.ExitCode = 1;
       } //catch
     }
 

@@ -40,6 +40,7 @@ public class Tests {
     string log;
     Process p = start("SOCKET_PORT = 19035", out log);
     Assert.True(p.WaitForExit(30000));
+    Assert.NotEqual(0, p.ExitCode);
     Assert.Contains("Missing entry for cfg val SELF_STARTING", File.ReadAllText(log));
   }
 
