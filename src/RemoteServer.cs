@@ -25,8 +25,7 @@ namespace RemoteServer {
         bool isNew = true;
         Mutex mutex = new Mutex(true, "RemoteServer", out isNew);
         if (isNew) {
-          List<string> arg3 = new List<string>(args);
-          main<RemoteServer>(arg3);
+          main<RemoteServer>(new List<string>(args));
           GC.KeepAlive(mutex);
         }
       } //try
