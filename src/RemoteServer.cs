@@ -66,7 +66,7 @@ namespace RemoteServer {
       System.Runtime.Remoting.Lifetime.LifetimeServices.RenewOnCallTime = TimeSpan.FromHours(12);
 
       //Create the channel.
-      TcpChannel t2 = SetupTcpChannel(_port);
+      TcpChannel channel = SetupTcpChannel(_port);
       base.log_msg("Created the remoting server channel");
       RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.Off;
       Assembly a = System.Reflection.Assembly.GetAssembly(typeof(ComponentIF));
@@ -77,7 +77,7 @@ namespace RemoteServer {
       Type[] types = a.GetExportedTypes();
       foreach (Type t in types) {
         if (t.Name.EndsWith("IF")) {
-          RegisterObject(t2, t);
+          RegisterObject(channel, t);
         }//if
       }
 
@@ -107,11 +107,11 @@ namespace RemoteServer {
       return t;
     } //FN -- SetupTcpChannel
 
-    void RegisterObject(TcpChannel serverChannel, Type T) {
+    void RegisterObject(TcpChannel serverChannel, Type type) {
       //Register the server programmatically.
 
-      string uri = T.ToString() + ".rem";
-      RemotingConfiguration.RegisterWellKnownServiceType(T, uri, WellKnownObjectMode.Singleton);
+      string uri = type.ToString() + ".rem";
+      RemotingConfiguration.RegisterWellKnownServiceType(type, uri, WellKnownObjectMode.Singleton);
 
       string[] urls = serverChannel.GetUrlsForUri(uri);
       if (urls.Length > 0) {
