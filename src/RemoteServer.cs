@@ -69,7 +69,7 @@ namespace RemoteServer {
       TcpChannel channel = SetupTcpChannel(_port);
       base.log_msg("Created the remoting server channel");
       RemotingConfiguration.CustomErrorsMode = CustomErrorsModes.Off;
-      Assembly a = System.Reflection.Assembly.GetAssembly(typeof(ComponentIF));
+      Assembly a = Assembly.GetAssembly(typeof(ComponentIF));
 
 
       //Register the server object.
@@ -97,7 +97,7 @@ namespace RemoteServer {
       ChannelServices.RegisterChannel(t, false);
 
 
-      base.log_msg("The name of the channel is " + t.ChannelName.ToString());
+      base.log_msg("The name of the channel is " + t.ChannelName);
       base.log_msg("The priority of the channel is " + t.ChannelPriority.ToString());
 
       ChannelDataStore s = t.ChannelData as ChannelDataStore;
@@ -139,7 +139,7 @@ namespace RemoteServer {
 
         s_key = "SELF_STARTING";
         if (_cfg_file.GetConfigVal(s_key, out s_val)) {
-          _self_start = (s_val == 1) ? true : false;
+          _self_start = s_val == 1;
         } //if
         else {
           log_msg("Missing entry for cfg val SELF_STARTING = [0,1] ");
